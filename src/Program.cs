@@ -326,6 +326,69 @@ namespace FocalConv
 
 
 
+    //-------------------------------------------------------------
+    // Function   ：config 読み込み
+    // Description：作者名、撮影編集著作権者、カメラメーカー名とカメラ機種名の読み込み
+    // Parameter  ：file = 設定ファイル名
+    // Parameter  ：data = カメラメーカー名とカメラ機種名
+    // Parameter  ：data_row = カメラメーカー名とカメラ機種名の行数
+    // Return     ：0:正常終了
+    //              FILE_NOT_FOUND:ファイルが存在しません
+    //              FOLDER_NOT_FOUND:フォルダが存在しません
+    //-------------------------------------------------------------
+    static int ReadConfig(string file, ref string[,] data, ref int data_row)
+    {
+        int RetVal = 0;
+        string line;
+        string[] cols;
+        int row = 0;
+
+
+        // ------------------------------------------------
+        //  ファイル、フォルダの存在確認
+        // ------------------------------------------------
+        if (!File.Exists(file))
+        {
+            if (!Directory.Exists(Path.GetDirectoryName(file)))
+            {
+                return FOLDER_NOT_FOUND;
+            }
+            return FILE_NOT_FOUND;
+        }
+
+
+        // ------------------------------------------------
+        //  読み込みファイルを開く
+        // ------------------------------------------------
+        StreamReader sr = new StreamReader(file, Encoding.Default);
+
+
+        // ------------------------------------------------
+        //  作者名、撮影編集著作権者、空行の次からカメラデータ
+        // ------------------------------------------------
+        for (int i = 0; (line = sr.ReadLine()) != null && row < CAMERA_ROW_NUM; i++)
+        {
+            if (i == 2)
+            {
+                continue;   // 空行
+            }
+            cols = line.Split('\t');
+            for (int ic = 0; ic < cols.Length && ic < CAMERA_COL_NUM; ic++)
+            {
+                data[row, ic] = cols[ic];
+            }
+            row++;
+        }
+        sr.Close();
+        data_row = row;
+
+
+
+        return RetVal;
+    }
+
+
+
 	//-------------------------------------------------------------
 	// Function   ：config 書き込み
 	// Description：カメラメーカー名とカメラ機種名の書き込み
