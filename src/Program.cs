@@ -848,6 +848,7 @@ namespace FocalConv
 						// Unsigned rational, little-endian: 4 bytes numerator, then 4 bytes
 						// denominator. Example 11.7 mm gives 117/10, so the bytes are
 						// 0x75,0,0,0,0x0A,0,0,0.
+						PropItem.Value = new byte[8];
 						PropItem.Value[0] = (byte)numerator;
 						PropItem.Value[1] = (byte)(numerator / 0x100);
 						PropItem.Value[2] = (byte)(numerator / 0x10000);
@@ -960,6 +961,7 @@ namespace FocalConv
                         //----------------------------------------
 						PropItem.Id = 0x9205;
 						PropItem.Type = 0x5;	// Unsigned rational
+						PropItem.Value = new byte[8];
 						PropItem.Value[0] = (byte)numerator;
 						PropItem.Value[1] = (byte)(numerator / 0x100);
 						PropItem.Value[2] = (byte)(numerator / 0x10000);
@@ -1089,11 +1091,12 @@ namespace FocalConv
                         //----------------------------------------
 						PropItem.Id = 0xA405;
 						PropItem.Type = 0x3;	// 16bit unsigned data
-						// The equivalent focal length is focal length times the crop factor, split
-						// into low and high bytes. Example 11.7 * 1.5 = 17.55, so the low byte is
-						// 17 and the high byte is 0.
-						PropItem.Value[0] = (byte)(FocalLength * magnetic);
-						PropItem.Value[1] = (byte)(FocalLength * magnetic / 256);
+						// The equivalent focal length is focal length times the crop factor, rounded
+						// and split into low and high bytes. Example 11.7 * 1.5 = 17.55 rounds to 18,
+						// so the low byte is 18 and the high byte is 0.
+						PropItem.Value = new byte[2];
+						PropItem.Value[0] = (byte)System.Math.Round(FocalLength * magnetic);
+						PropItem.Value[1] = (byte)(System.Math.Round(FocalLength * magnetic) / 256);
 						PropItem.Len = 2;
                         myPict.SetPropertyItem(PropItem);
 						Console.WriteLine("  35mm換算焦点距離 {0} を書き込みました", System.Math.Round(FocalLength * magnetic) );
