@@ -1094,12 +1094,13 @@ namespace FocalConv
 						// The equivalent focal length is focal length times the crop factor, rounded
 						// and split into low and high bytes. Example 11.7 * 1.5 = 17.55 rounds to 18,
 						// so the low byte is 18 and the high byte is 0.
+						F35 = System.Math.Round(FocalLength * magnetic);
 						PropItem.Value = new byte[2];
-						PropItem.Value[0] = (byte)System.Math.Round(FocalLength * magnetic);
-						PropItem.Value[1] = (byte)(System.Math.Round(FocalLength * magnetic) / 256);
+						PropItem.Value[0] = (byte)F35;
+						PropItem.Value[1] = (byte)(F35 / 256);
 						PropItem.Len = 2;
                         myPict.SetPropertyItem(PropItem);
-						Console.WriteLine("  35mm換算焦点距離 {0} を書き込みました", System.Math.Round(FocalLength * magnetic) );
+						Console.WriteLine("  35mm換算焦点距離 {0} を書き込みました", F35 );
                         updated_picture = 1;
                     }
                     else
