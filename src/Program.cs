@@ -141,7 +141,7 @@ namespace FocalConv
                     }
 
                     // A path that is not an existing file is treated as a folder. Only *.jpg files
-                    // directly inside it are taken.
+                    // directly inside it are taken. A path that is neither is reported.
                     if (File.Exists(folder))
                     {
                         // ------------------------------------------------
@@ -149,6 +149,12 @@ namespace FocalConv
                         // ------------------------------------------------
                         filelist = new string[1];
                         filelist[0] = folder;
+                    }
+                    else if (!Directory.Exists(folder))
+                    {
+                        filelist = new string[0];
+                        Console.WriteLine("");
+                        Console.WriteLine("【エラー】指定されたファイルまたはフォルダが存在しません。");
                     }
                     else
                     {
@@ -191,7 +197,16 @@ namespace FocalConv
                             ib++;
                         }
                     }
-                    if (ib == 0)
+                    if (ib == 0 && ia == args.Length)
+                    {
+                        // ------------------------------------------------
+                        //  引数にフォルダもファイルも存在しない場合
+                        // ------------------------------------------------
+                        filelist = new string[0];
+                        Console.WriteLine("");
+                        Console.WriteLine("【エラー】指定されたファイルまたはフォルダが存在しません。");
+                    }
+                    else if (ib == 0)
                     {
                         // ------------------------------------------------
                         //  引数にフォルダ名がある場合の処理
@@ -645,8 +660,9 @@ namespace FocalConv
 					// ib equals PropertyItems.Length once the scan loop ends, so ib-1 is the last
 					// existing item. System.Drawing offers no public PropertyItem constructor, so
 					// an existing item is taken as the template and its Id, Type, Len and Value
-					// are overwritten.
-					PropItem = myPict.PropertyItems[ib-1];
+					// are overwritten. A file with no item at all gets one from the non-public
+					// constructor.
+					PropItem = (ib == 0) ? (PropertyItem)Activator.CreateInstance(typeof(PropertyItem), true) : myPict.PropertyItems[ib-1];
 				}
 				else
 				{
@@ -703,7 +719,7 @@ namespace FocalConv
                 //----------------------------------------
                 if (EXIF_Copyright == -1)
                 {
-                    PropItem = myPict.PropertyItems[ib - 1];
+                    PropItem = (ib == 0) ? (PropertyItem)Activator.CreateInstance(typeof(PropertyItem), true) : myPict.PropertyItems[ib - 1];
                 }
                 else
                 {
@@ -786,7 +802,7 @@ namespace FocalConv
 						do{
 							ans = Console.ReadLine();
                             CMyString.RemoveBlank(ref ans);         // 行初めに付く空白を削除する
-						}while(ans == "");
+						}while(!double.TryParse(ans, out _));   // 数値でなければ入力し直してもらう
 
 						if(ans == "-0")
 						{
@@ -893,7 +909,7 @@ namespace FocalConv
 						do{
 							ans = Console.ReadLine();
                             CMyString.RemoveBlank(ref ans);         // 行初めに付く空白を削除する
-						}while(ans == "");
+						}while(!double.TryParse(ans, out _));   // 数値でなければ入力し直してもらう
 
 						if(ans == "-0")
 						{
@@ -1048,7 +1064,7 @@ namespace FocalConv
 						do{
 							ans = Console.ReadLine();
                             CMyString.RemoveBlank(ref ans);         // 行初めに付く空白を削除する
-						}while(ans == "");
+						}while(!double.TryParse(ans, out _));   // 数値でなければ入力し直してもらう
 						// A new camera row is appended at data_row. The row count is capped by
 						// CAMERA_ROW_NUM in Main. The answer is kept as typed, even 0 or negative,
 						// so this camera is not asked again. A 0 then means the write is skipped

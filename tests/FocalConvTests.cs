@@ -9,7 +9,7 @@ namespace FocalConv.Tests
 {
     // Runs FocalConv.exe under mono as a user does, in a new folder that holds the exe (and so
     // exif.ini). data/plain.jpg holds Make and Model, and its last EXIF item is ColorSpace;
-    // data/focal.jpg also holds FocalLength.
+    // data/focal.jpg also holds FocalLength; data/noexif.jpg holds no EXIF at all.
     public class FocalConvTests : IDisposable
     {
         const string Ini = "作者名\tMe\n撮影編集著作権者\tMy Copy\n\nメーカー名\t機種\t換算倍率\nCanon\tCanon EOS 40D\t1.6\n";
@@ -65,8 +65,11 @@ namespace FocalConv.Tests
             Assert.Contains("\nCanon\tCanon EOS 40D\t1.5\n", ini);
 
             Jpeg("plain.jpg", "b.jpg");
-            output = Run("11.7\n2.8\n\n", "b.jpg");
+            Jpeg("noexif.jpg", "n.jpg");
+            output = Run("11.7\n2.8\n\n", "b.jpg", "n.jpg");
             Assert.Contains("exif.iniを読み込みできました。", output);
+            Assert.Equal(2, Count(output, "作者名を書き込みました"));
+            Assert.Equal(2, Count(output, "最終保存が完了しました"));
             Assert.DoesNotContain("作者名 を入力", output);
             Assert.DoesNotContain("換算倍率 を入力", output);
             Assert.Contains("35mm換算焦点距離 18 を書き込みました", output);
@@ -107,6 +110,9 @@ namespace FocalConv.Tests
             Assert.DoesNotContain("画像ファイル a.jpg", output);
             Assert.Contains("最終保存が完了しました", output);
             Assert.Empty(Directory.GetFiles(dir, "*$.jpg", SearchOption.AllDirectories));
+
+            output = Run("\n", "missing.jpg");
+            Assert.Contains("【エラー】指定されたファイルまたはフォルダが存在しません。", output);
         }
 
         [Fact]
@@ -115,10 +121,11 @@ namespace FocalConv.Tests
             LayIni(Ini);
             Jpeg("plain.jpg", "a.jpg");
             Directory.CreateDirectory(Path.Combine(dir, "empty"));
-            string output = Run("\n\"" + Path.Combine(dir, "a.jpg") + "\"\n11.7\n2.8\n" + Path.Combine(dir, "empty") + "\nexit\n");
+            string output = Run("\n\"" + Path.Combine(dir, "a.jpg") + "\"\n11.7\n2.8\n" + Path.Combine(dir, "empty") + "\nmissing\nexit\n");
             Assert.Contains("最終保存が完了しました", output);
             Assert.Contains("【エラー】指定されたフォルダにはJPEGファイルが存在しません。", output);
-            Assert.Equal(3, Count(output, "フォルダ名”を入力してください。"));
+            Assert.Contains("【エラー】指定されたファイルまたはフォルダが存在しません。", output);
+            Assert.Equal(4, Count(output, "フォルダ名”を入力してください。"));
             Assert.DoesNotContain("Enter キーを押してください", output);
         }
 
@@ -130,7 +137,7 @@ namespace FocalConv.Tests
             {
                 Jpeg("plain.jpg", name);
             }
-            string output = Run("0\n11.7\n2.8\n0\n-0\n\n", "a.jpg", "b.jpg", "c.jpg", "d.jpg");
+            string output = Run("abc\n0\n11.7\nf2.8\n2.8\nx\n0\n-0\n\n", "a.jpg", "b.jpg", "c.jpg", "d.jpg");
             Assert.Equal(3, Count(output, "の焦点距離が不明です。"));
             Assert.Equal(1, Count(output, "のレンズ最小F値が不明です。"));
             Assert.Equal(3, Count(output, "焦点距離の書き込みをスキップしました。"));
