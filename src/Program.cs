@@ -472,7 +472,7 @@ namespace FocalConv
         //-------------------------------------------------------------
 		for(denominator = 1; denominator < 1000000; denominator*=10)
 		{
-			value = in_data * denominator;
+			value = Math.Round(in_data * denominator, 3);   // 1.1 * 10 = 11.000000000000002 などの誤差を除く
 			if(value - Math.Floor(value) == 0)
 			{
 				out_denominator = denominator;
@@ -1168,6 +1168,7 @@ namespace FocalConv
                 if (File.Exists(NewName))
                 {
                     Console.WriteLine("  【エラー】一時ファイルの作成で失敗しました");
+                    myPict.Dispose();
                 }
                 else
                 {
