@@ -677,7 +677,7 @@ namespace FocalConv
                 if(data[0, 1] == "")
                 {
                     // A newly entered author changes the table, so exif.ini will be rewritten.
-                    RetVal = 1;
+                    RetVal = RET_CAMERA_DATA_CHANGE;
 
 			        Console.WriteLine("");
 			        Console.WriteLine("");
@@ -733,7 +733,7 @@ namespace FocalConv
                 //----------------------------------------
                 if(data[1, 1] == "")
                 {
-                    RetVal = 1;
+                    RetVal = RET_CAMERA_DATA_CHANGE;
 
                     Console.WriteLine("");
                     Console.WriteLine("");
@@ -1055,7 +1055,7 @@ namespace FocalConv
 						//------------------------------------------------------
 						//  カメラ倍率が存在しない場合
 						//------------------------------------------------------
-						RetVal = 1;
+						RetVal = RET_CAMERA_DATA_CHANGE;
 						Console.WriteLine("");
 						Console.WriteLine("");
 						Console.WriteLine("{0} {1} の 換算倍率 を入力してください。", Maker, Model);
@@ -1183,7 +1183,7 @@ namespace FocalConv
                     //  元の画像ファイルの削除を 3回まで試す
                     //  ※ 削除できたら 一時ファイルをリネームして終了する
                     //---------------------------------------------------------
-		            for(RetryCnt=0; RetryCnt<3; RetryCnt++)
+		            for(RetryCnt=0; RetryCnt<WRITE_PICTURE_RETRY_MAX; RetryCnt++)
 			        {
                         // The temporary file replaces the original only after the delete is
                         // confirmed, so the original is never lost before the new file is in
