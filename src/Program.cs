@@ -599,7 +599,7 @@ namespace FocalConv
                     CMyString.RemoveBlank(ref NewCopyright);         //  Exifのデータが空白の場合があるので、空白削除を行う
 					EXIF_Copyright = ib;
                 }
-                else if (myPict.PropertyItems[ib].Id == (int)0x9205 ) {
+                else if (myPict.PropertyItems[ib].Id == 0x9205 ) {
                     //----------------------------------------
                     // レンズ最小F値  
                     // ※F値ではなくて、APEX値
@@ -616,7 +616,7 @@ namespace FocalConv
                                             myPict.PropertyItems[ib].Value[0+7]*0x1000000);
                     EXIF_MaxAperture = ib;
                 }
-                else if (myPict.PropertyItems[ib].Id == (int)0x920A ) {
+                else if (myPict.PropertyItems[ib].Id == 0x920A ) {
                     //----------------------------------------
                     // 焦点距離 
                     //----------------------------------------
@@ -632,7 +632,7 @@ namespace FocalConv
                                             myPict.PropertyItems[ib].Value[0+7]*0x1000000);
                     EXIF_FocalLength = ib;
                 }
-                else if (myPict.PropertyItems[ib].Id == (int)0xA405)
+                else if (myPict.PropertyItems[ib].Id == 0xA405)
                 {
                     //----------------------------------------
                     // 35mm換算焦点距離
