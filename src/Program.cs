@@ -1039,18 +1039,18 @@ namespace FocalConv
 					//------------------------------------------------------
 					//  カメラデータ配列から 換算倍率 に合致するものを探す
 					//------------------------------------------------------
-					double magnetic = -1;
+					double magnification = -1;
 					for (ic = 0; ic < data_row; ic++)
 					{
 						// The match is exact on the trimmed Maker and Model strings, so any
 						// difference in spacing or case counts as a different camera.
 						if (data[ic, 0] == Maker && data[ic, 1] == Model)
 						{
-							magnetic = Convert.ToDouble(data[ic, 2]);
+							magnification = Convert.ToDouble(data[ic, 2]);
 							break;
 						}
 					}
-					if (magnetic == -1)
+					if (magnification == -1)
 					{
 						//------------------------------------------------------
 						//  カメラ倍率が存在しない場合
@@ -1070,10 +1070,10 @@ namespace FocalConv
 						// so this camera is not asked again. A 0 then means the write is skipped
 						// next time as well.
 						data[data_row,2] = ans;
-						magnetic = Convert.ToDouble(data[data_row,2]);
-						if(magnetic < 0)
+						magnification = Convert.ToDouble(data[data_row,2]);
+						if(magnification < 0)
 						{
-							magnetic *= -1;
+							magnification *= -1;
 						}
 						//------------------------------------------------------
 						//  カメラデータ配列の更新
@@ -1088,7 +1088,7 @@ namespace FocalConv
 					//------------------------------------------------------
 					//  35mm換算焦点距離の作成
 					//------------------------------------------------------
-                    if (magnetic > 0)
+                    if (magnification > 0)
                     {
                         //----------------------------------------
                         //  書き込み先の項目を取得する
@@ -1110,7 +1110,7 @@ namespace FocalConv
 						// The equivalent focal length is focal length times the crop factor, rounded
 						// and split into low and high bytes. Example 11.7 * 1.5 = 17.55 rounds to 18,
 						// so the low byte is 18 and the high byte is 0.
-						F35 = System.Math.Round(FocalLength * magnetic);
+						F35 = System.Math.Round(FocalLength * magnification);
 						PropItem.Value = new byte[2];
 						PropItem.Value[0] = (byte)F35;
 						PropItem.Value[1] = (byte)(F35 / 256);
